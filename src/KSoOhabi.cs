@@ -66,6 +66,8 @@ namespace KSoOhabiBD {
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<IKSoOhabiWCF> _service = new ServiceWrapper<IKSoOhabiWCF>(valueA, valueB);
+            // The channel this one replaces is released first.
+            if (com != null) ((IClientChannel)com).Abort();
             // Every service call goes through this channel. Methods called before Set_Appserver
             // have no channel to use.
             com = _service.Channel;
@@ -97,8 +99,9 @@ namespace KSoOhabiBD {
         {
             object objret;
             try {
-                // A lost connection or a timeout gets one reconnect and one retry. An exception
-                // from the retry is not wrapped by this method.
+                // A lost connection gets one reconnect and one retry. An exception from the retry
+                // is not wrapped by this method. A timeout is not retried, as the server may
+                // already have applied the delta.
                 objret = 
                     com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply is returned as DBNull so the COM caller receives a variant null
@@ -116,12 +119,8 @@ namespace KSoOhabiBD {
                 objret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (objret == null) return DBNull.Value;
                 return objret;
-            } catch (TimeoutException) {
-                InicializaServer();
-                objret =
-                    com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objret == null) return DBNull.Value;
-                return objret;
+            } catch (TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + Message);
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
             }
@@ -191,8 +190,8 @@ namespace KSoOhabiBD {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, pdataIN);
             } catch (System.TimeoutException ex) {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried. The
-                // client gets the inactivity message instead.
+                // Unlike AS_GetRecords, a timeout here is not retried. The client gets the
+                // inactivity message instead.
                 throw new COMException(ex.GetType().FullName + Message);
             } catch (System.Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
@@ -457,8 +456,8 @@ namespace KSoOhabiBD {
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this reconnects once on a lost connection or a timeout and then
-        /// retries with the same input.
+        /// Like AS_ApplyUpdates, this reconnects once on a lost connection and then retries with
+        /// the same input. A timeout is not retried, as the server may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
@@ -480,13 +479,8 @@ namespace KSoOhabiBD {
                 int rpta = com.EjecutarSQL(pdataIN, out pdataOUT, out pStError);
                 pDataOUT = (object)pdataOUT;
                 return rpta;
-            } catch (System.TimeoutException) {
-                InicializaServer();
-                object[] pdataIN = (object[])pDataIN;
-                object[] pdataOUT;
-                int rpta = com.EjecutarSQL(pdataIN, out pdataOUT, out pStError);
-                pDataOUT = (object)pdataOUT;
-                return rpta;
+            } catch (System.TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             } catch (System.Exception ex) {
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }

@@ -220,7 +220,7 @@ namespace StandIn {
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault) {
             fault = Message.CreateMessage(version, MessageFault.CreateFault(FaultCode.CreateSenderFaultCode(null),
                 new FaultReason(error.Message)), "http://www.w3.org/2005/08/addressing/soap/fault");
-            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+            fault.Headers.RelatesTo = OperationContext.Current?.IncomingMessageHeaders.MessageId;
         }
 
         public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host) {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -34,6 +36,21 @@ namespace KSoOhabiBD.Tests {
             return (object[])server.AS_GetRecords(provider, -1, out recsOut, 0, "select", ref parameters, ref owner);
         }
 
+        /// <summary>
+        /// The stand-in is paused so the call times out, and the call must not be sent again.
+        /// </summary>
+        void AssertNotResentAfterATimeout(KSoOhabi server, Action call) {
+            // A second instead of the channel's one-minute default.
+            IContextChannel channel = (IContextChannel)typeof(KSoOhabi).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            standIn.Signal("STOP");
+            try {
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(call).Message);
+            } finally {
+                standIn.Restart("secret");
+            }
+        }
+
         #region jobs
 
         [Fact]
@@ -60,12 +77,13 @@ namespace KSoOhabiBD.Tests {
         }
 
         [Fact]
-        public void ApplyUpdatesReturnsDBNullForANullReply() {
+        public void ApplyUpdatesReturnsDBNullForANullReplyAndIsNotResentAfterATimeout() {
             using KSoOhabi server = LoggedIn();
             object owner = null;
             Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("p", new object[] { 1, 2 }, 0, out int errors, ref owner));
             Assert.Equal(0, errors);
             Assert.Equal(new object[] { 1, 2 }, owner);
+            AssertNotResentAfterATimeout(server, () => server.AS_ApplyUpdates("p", new object[] { 3 }, 0, out _, ref owner));
         }
 
         [Fact]
@@ -137,12 +155,13 @@ namespace KSoOhabiBD.Tests {
         }
 
         [Fact]
-        public void EjecutarSQLRefusesAnEmptyStatement() {
+        public void EjecutarSQLRefusesAnEmptyStatementAndIsNotResentAfterATimeout() {
             using KSoOhabi server = LoggedIn();
             Assert.Equal(0, server.EjecutarSQL(new object[] { "select 1" }, out object dataOut, out _));
             Assert.Equal(new object[] { "select 1" }, dataOut);
             Assert.Equal(1, server.EjecutarSQL(new object[] { "" }, out _, out string error));
             Assert.Equal("SQL required", error);
+            AssertNotResentAfterATimeout(server, () => server.EjecutarSQL(new object[] { "insert" }, out _, out _));
         }
 
         [Fact]

@@ -39,6 +39,13 @@ namespace KSoOhabiBD.Tests {
             Assert.True(listening.Task.Wait(30000) && listening.Task.Result, "the stand-in did not start");
         }
 
+        /// <summary>
+        /// Sends a signal such as STOP to the stand-in, so a test can make it hold its replies.
+        /// </summary>
+        public void Signal(string signal) {
+            Process.Start("kill", $"-{signal} {process.Id}").WaitForExit();
+        }
+
         public void Restart(string password) {
             Dispose();
             Start(password);
