@@ -301,7 +301,7 @@ namespace KSoOhabiBD {
                 object[] pdataOUT;
                 
                 int rpta =  com.ProgramLogin(pdataIN, out pdataOUT, out p_txtError);
-                p_data_out = (object) pdataOUT;
+                p_data_out = pdataOUT;
                 return rpta;
            }
             #region MANEJO DE EXCEPCIONES
@@ -310,11 +310,11 @@ namespace KSoOhabiBD {
             } catch (CommunicationException e) {
                 // A lost connection or a timeout is reported through the result, with 0 and the
                 // message, rather than thrown. p_data_out is then 0, not an array.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
           } catch (TimeoutException ex) {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             } catch (System.Exception ex) {
@@ -421,8 +421,7 @@ namespace KSoOhabiBD {
                 // pDataIN must be an object[]. The number returned is the one the service
                 // produced.
                 object[] pdataIN = (object[])pDataIN; 
-                int nIdGRM = com.GenerarRMT(pdataIN);
-                return nIdGRM;
+                return com.GenerarRMT(pdataIN);
             }
             #region MANEJO DE EXCEPCIONES
             catch (FaultException ex) {
@@ -477,7 +476,7 @@ namespace KSoOhabiBD {
                 object[] pdataIN = (object[])pDataIN;
                 object[] pdataOUT;
                 int rpta = com.EjecutarSQL(pdataIN, out pdataOUT, out pStError);
-                pDataOUT = (object)pdataOUT;
+                pDataOUT = pdataOUT;
                 return rpta;
             } catch (System.TimeoutException ex) {
                 throw new COMException(ex.GetType().FullName + "  " + Message);
